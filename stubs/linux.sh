@@ -10,6 +10,7 @@ if [ "$1" = --printer ]; then
 	dotnet build -v q -nologo "$stubs/FiscalPrinter" >/dev/null
 	socat pty,link=COM1,raw,echo=0,ignoreeof EXEC:"mono $stubs/FiscalPrinter/bin/Debug/net48/FiscalPrinter.exe journal.txt" &
 	trap 'kill $!' EXIT
+	trap 'exit 1' INT TERM
 	sleep 1
 fi
 LD_PRELOAD="$stubs/ptyfix.so" "$@"
