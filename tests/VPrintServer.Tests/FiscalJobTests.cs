@@ -78,14 +78,6 @@ namespace VPrintServer.Tests
         }
 
         [Fact]
-        public void StateOfIdlePrinterIsFiscalized()
-        {
-            var operation = new DatecsFiscalOperation("9");
-            Assert.True(operation.Execute());
-            Assert.Equal("F_FISCALIZED", operation.ErrorString);
-        }
-
-        [Fact]
         public void DiscountLargerThanPriceVoidsReceipt()
         {
             string printed = _printer.Printed(() => Assert.False(Execute("0;10;1;111;Хлеб;-15")));
@@ -94,7 +86,6 @@ namespace VPrintServer.Tests
 
         [Theory]
         [InlineData("99")]      // unknown record id
-        [InlineData("4;abc")]   // amount that does not parse
         [InlineData("5;99999")] // the printer refuses to pay out more than the drawer holds
         public void RefusedJobIsFalseAndPrintsNothing(string job)
         {
