@@ -15,6 +15,7 @@ namespace VPrintServer
 		{
 			_tcplist = new TcpListener(addr, port);
 			_eventWork = new ManualResetEvent(false);
+			_eventStopped = new ManualResetEvent(true);
 		}
 		
 		public event EventHandler<ClientConnectEventArgs> ClientConnect;
@@ -23,13 +24,14 @@ namespace VPrintServer
 		{
 			_tcplist.Start();
 			_eventWork.Reset();
+			_eventStopped.Reset();
 			ThreadPool.QueueUserWorkItem(DoWork);
 		}
 		
 		public void Stop()
 		{
 			_eventWork.Set();
-			_eventWork.WaitOne(5000, false);
+			_eventStopped.WaitOne(5000, false);
 			_tcplist.Stop();
 		}
 		#endregion
@@ -44,6 +46,7 @@ namespace VPrintServer
 					OnClientConnect(new ClientConnectEventArgs(_tcplist.AcceptSocket()));
 				}
 			}
+			_eventStopped.Set();
 		}
 		#endregion
 
@@ -61,6 +64,7 @@ namespace VPrintServer
 		
 		private TcpListener _tcplist;
 		private ManualResetEvent _eventWork;
+		private ManualResetEvent _eventStopped;
 		#endregion
 		}
 		#endregion

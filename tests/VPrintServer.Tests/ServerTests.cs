@@ -74,6 +74,22 @@ namespace VPrintServer.Tests
         }
 
         [Fact]
+        public void StopWaitsForTheClientBeingServed()
+        {
+            ConnectionListener listener = new ConnectionListener(System.Net.IPAddress.Loopback, 9102);
+            ManualResetEvent serving = new ManualResetEvent(false);
+            bool served = false;
+            listener.ClientConnect += (sender, e) => { serving.Set(); Thread.Sleep(500); served = true; };
+            listener.Start();
+            using (new TcpClient("127.0.0.1", 9102))
+            {
+                Assert.True(serving.WaitOne(5000));
+                listener.Stop();
+                Assert.True(served);
+            }
+        }
+
+        [Fact]
         public void HtmlPageIsPrinted()
         {
             string page = "  <html><body>Счёт № 5</body></html>";
