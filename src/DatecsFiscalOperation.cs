@@ -44,16 +44,16 @@ namespace VPrintServer
 						for (int i = 0; i < _positionSale.Length; i++)
 						{
 							string[] _salePosition = _positionSale[i].Split(new[] { ";" }, StringSplitOptions.None);
-							// Цена ( 7 десятичных знаков ) 
-							double price = double.Parse(_salePosition[1].Replace(',', '.'), CultureInfo.InvariantCulture);
-							// Количество ( 3 десятичных знака ) 
-							double quantity = double.Parse(_salePosition[2].Replace(',', '.'), CultureInfo.InvariantCulture);
-							// Скидка на позицию
-							double discount = double.Parse(_salePosition[5].Replace(',', '.'), CultureInfo.InvariantCulture);
-							// Стоимость позиции продажи
-							double positionCostWithDiscount = price * quantity;
 							try
 							{
+								// Цена ( 7 десятичных знаков ) 
+								double price = double.Parse(_salePosition[1].Replace(',', '.'), CultureInfo.InvariantCulture);
+								// Количество ( 3 десятичных знака ) 
+								double quantity = double.Parse(_salePosition[2].Replace(',', '.'), CultureInfo.InvariantCulture);
+								// Скидка на позицию
+								double discount = double.Parse(_salePosition[5].Replace(',', '.'), CultureInfo.InvariantCulture);
+								// Стоимость позиции продажи
+								double positionCostWithDiscount = price * quantity;
 								if (positionCostWithDiscount + discount <= 0)
 								{
 									_errorString = datecsPrinter.State();
@@ -70,6 +70,7 @@ namespace VPrintServer
 									datecsPrinter.Close();
 									return false;
 								}
+								positionCost[i] = positionCostWithDiscount + discount;
 							}
 							catch (Exception e)
 							{
@@ -79,7 +80,6 @@ namespace VPrintServer
 								datecsPrinter.Close();
 								return false;
 							}
-							positionCost[i] = positionCostWithDiscount + discount;
 						}
 						for (int i = 0; i < positionCost.Length; i++)
 						{
@@ -276,8 +276,8 @@ namespace VPrintServer
 						}
 						catch (Exception e)
 						{
-							AutPrint.WriteToLog("Ошибка в процессе печати периодического отчета c " + _record[1] + " по " + _record[2] + ". " + e.Message);
 							datecsPrinter.Close();
+							AutPrint.WriteToLog("Ошибка в процессе печати периодического отчета c " + _record[1] + " по " + _record[2] + ". " + e.Message);
 							return false;
 						}
 						datecsPrinter.Close();
@@ -299,9 +299,9 @@ namespace VPrintServer
 					case "10":
 						datecsPrinter = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
 						datecsPrinter.SetPaperCutMode(false);
-						string str = _record[1];
 						try
 						{
+							string str = _record[1];
 							var strings = new System.Collections.Generic.List<string>();
 							for (var i = 0; i < str.Length; i += 24)
 							{
@@ -329,8 +329,14 @@ namespace VPrintServer
 						break;
 					case "11":
 						DatecsPrinter printer = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
-						printer.Cut();
-						printer.Close();
+						try
+						{
+							printer.Cut();
+						}
+						finally
+						{
+							printer.Close();
+						}
 						break;
 					default:
 						AutPrint.WriteToLog("Получен неверный id пакета данных при печати на фискальный регистратор. Печать " +

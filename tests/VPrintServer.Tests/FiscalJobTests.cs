@@ -84,6 +84,13 @@ namespace VPrintServer.Tests
             Assert.Contains("Ошибка.Скидка больше,   \n чем цена к оплате.\nЧЕК АННУЛИРОВАН", printed);
         }
 
+        [Fact]
+        public void MalformedRecordVoidsReceiptAndSwitchesCutBackOn()
+        {
+            Assert.EndsWith("ЧЕК АННУЛИРОВАН\nОТРЕЗКА\n", _printer.Printed(() => Assert.False(Execute("0;1O;1;111;Хлеб;0"))));
+            Assert.Equal("АВТООТРЕЗКА ВЫКЛ\nАВТООТРЕЗКА ВКЛ\n", _printer.Printed(() => Assert.False(Execute("10"))));
+        }
+
         [Theory]
         [InlineData("99")]      // unknown record id
         [InlineData("5;99999")] // the printer refuses to pay out more than the drawer holds
