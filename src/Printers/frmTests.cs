@@ -13,17 +13,23 @@ namespace VPrintServer.Printers
         private void cmdTest_Click(object sender, EventArgs e)
         {
             DatecsPrinter printer = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
-            // DropDownList keeps Text either empty or "0"/"1".
-            if (comboBoxCut.Text != "")
+            try
             {
-                printer.SetHeaderNFooter(comboBoxCut.Text, 67);
+                // DropDownList keeps Text either empty or "0"/"1".
+                if (comboBoxCut.Text != "")
+                {
+                    printer.SetHeaderNFooter(comboBoxCut.Text, 67);
+                }
+                else
+                {
+                    MessageBox.Show("Select value!");
+                }
             }
-            else
+            finally
             {
-                MessageBox.Show("Select value!");
+                // Runs on both branches, so the port is closed even without a selection.
+                printer.Close();
             }
-            // Runs on both branches, so the port is closed even without a selection.
-            printer.Close();
         }
     }
 }
