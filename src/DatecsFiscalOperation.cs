@@ -19,23 +19,22 @@ namespace VPrintServer
 		
 		public bool Execute()
 		{
-			int length = 0;
 			DatecsPrinter datecsPrinter;
 			
 			string[] _records = _receivedString.Split(new[] { "~" }, StringSplitOptions.None);
-			for (length = 0; length < _records.Length; length++)
+			for (int recordIndex = 0; recordIndex < _records.Length; recordIndex++)
 			{
-				string[] _record = _records[length].Split(new[] { ";" }, StringSplitOptions.None);
+				string[] _record = _records[recordIndex].Split(new[] { ";" }, StringSplitOptions.None);
 				switch (_record[0])
 				{
 					case "0":
 					case "12":
-						bool isVoid2 = _record[0].Equals("12");
-						if (_records[length].EndsWith("|"))
+						bool isCardSale = _record[0].Equals("12");
+						if (_records[recordIndex].EndsWith("|"))
 						{
-							_records[length] = _records[length].Substring(0, _records[length].Length - 1);
+							_records[recordIndex] = _records[recordIndex].Substring(0, _records[recordIndex].Length - 1);
 						}
-						string[] _positionSale = _records[length].Split(new[] { "|" }, StringSplitOptions.None);
+						string[] _positionSale = _records[recordIndex].Split(new[] { "|" }, StringSplitOptions.None);
 						double toPay = 0;
 						datecsPrinter = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
 						// Открываем чек продажи
@@ -53,8 +52,8 @@ namespace VPrintServer
 								// Скидка на позицию
 								double discount = double.Parse(_salePosition[5].Replace(',', '.'), CultureInfo.InvariantCulture);
 								// Стоимость позиции продажи
-								double positionCostWithDiscount = price * quantity;
-								if (positionCostWithDiscount + discount <= 0)
+								double positionCostWithoutDiscount = price * quantity;
+								if (positionCostWithoutDiscount + discount <= 0)
 								{
 									_errorString = datecsPrinter.State();
 									datecsPrinter.CancelCheck("Ошибка.Скидка больше,    чем цена к оплате.");
@@ -70,7 +69,7 @@ namespace VPrintServer
 									datecsPrinter.Close();
 									return false;
 								}
-								positionCost[i] = positionCostWithDiscount + discount;
+								positionCost[i] = positionCostWithoutDiscount + discount;
 							}
 							catch (Exception e)
 							{
@@ -87,7 +86,7 @@ namespace VPrintServer
 						}
 						try
 						{
-							if (datecsPrinter.CloseCheck(toPay, 0.00, (decimal)toPay, isVoid2) < 0)
+							if (datecsPrinter.CloseCheck(toPay, 0.00, (decimal)toPay, isCardSale) < 0)
 							{
 								_errorString = datecsPrinter.State();
 								datecsPrinter.CancelCheck("ОПЕРАЦИЯ ПО ПРОДАЖЕ БУДЕТ ОТМЕНЕНА. " + _errorString);
@@ -190,12 +189,12 @@ namespace VPrintServer
 						break;
 					case "6":
 					case "13":
-						bool isVoid = _record[0].Equals("13");
-						if (_records[length].EndsWith("|"))
+						bool isCardReturn = _record[0].Equals("13");
+						if (_records[recordIndex].EndsWith("|"))
 						{
-							_records[length] = _records[length].Substring(0, _records[length].Length - 1);
+							_records[recordIndex] = _records[recordIndex].Substring(0, _records[recordIndex].Length - 1);
 						}
-						string[] _positionReturnProducts = _records[length].Split(new[] { "|" }, StringSplitOptions.None);
+						string[] _positionReturnProducts = _records[recordIndex].Split(new[] { "|" }, StringSplitOptions.None);
 						double toPayReturn = 0;
 						datecsPrinter = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
 						// Открываем чек возрата						
@@ -236,7 +235,7 @@ namespace VPrintServer
 						}
 						try
 						{
-							if (datecsPrinter.CloseCheck(toPayReturn, 0.00, (decimal)toPayReturn, isVoid) < 0)
+							if (datecsPrinter.CloseCheck(toPayReturn, 0.00, (decimal)toPayReturn, isCardReturn) < 0)
 							{
 								_errorString = datecsPrinter.State();
 								datecsPrinter.CancelCheck("ОПЕРАЦИЯ ПО ВОЗВРАТУ БУДЕТ ОТМЕНЕНА. " + _errorString);
