@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 
-#pragma warning disable 618
-
 namespace VPrintServer
 {
 		#region DatecsFiscalOperation
@@ -327,14 +325,14 @@ namespace VPrintServer
 						}
 						break;
 					case "11":
-						DatecsPrinter printer = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
+						datecsPrinter = new DatecsPrinter(int.Parse(AutPrint.VprintConfig.FiscalComPort));
 						try
 						{
-							printer.Cut();
+							datecsPrinter.Cut();
 						}
 						finally
 						{
-							printer.Close();
+							datecsPrinter.Close();
 						}
 						break;
 					default:
