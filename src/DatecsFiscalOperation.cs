@@ -300,9 +300,9 @@ namespace VPrintServer
 						{
 							string str = _record[1];
 							var strings = new System.Collections.Generic.List<string>();
-							for (var i = 0; i < str.Length; i += 24)
+							for (var i = 0; i < str.Length; i += DatecsPrinter.LineLength)
 							{
-								strings.Add(str.Substring(i, Math.Min(str.Length - i, 24)));
+								strings.Add(str.Substring(i, Math.Min(str.Length - i, DatecsPrinter.LineLength)));
 							}
 							datecsPrinter.OpenNonfiscalCheck();
 							for (var i = 0; i < strings.Count; i++)

@@ -11,6 +11,9 @@ namespace VPrintServer
 	/// <summary>Драйвер фискального регистратора Datecs (протокол FP-550) на COM-порту</summary>
 	public class DatecsPrinter
 	{
+		/// <summary>Ширина строки чека в символах</summary>
+		public const int LineLength = 24;
+
 		#region Типы DatecsPrinter
 
 		/// <summary>Биты статуса: номер байта * 8 + номер бита</summary>
@@ -262,7 +265,6 @@ namespace VPrintServer
 		#endregion
 		#region Private поля DatecsPrinter
 
-		private const int LineLength = 24;
 		private const Status KnownStatus = Status.SYNTAX_ERROR | Status.INVALID_CMD | Status.INVALID_TIME | Status.PRINT_ERROR |
 			Status.COMMON_ERROR | Status.SUM_OVERFLOW | Status.CMD_NOT_ALLOWED | Status.PAPER_OUT | Status.FISCAL_OPEN |
 			Status.NONFISCAL_OPEN | Status.F_WRITE_ERROR | Status.F_FULL | Status.F_FISCALIZED;
